@@ -181,6 +181,8 @@ namespace ExampleScript
                     {
                         targetmodel = playermodel;
                         modelchange = false;
+                        targetanimal = false;
+                        Function.Call(Hash.REQUEST_MODEL, (uint)playermodel.Hash, true);
                     }
                 }
                 if (client.message != "")
