@@ -61,7 +61,9 @@ namespace ExampleScript.Tests
         {
             var accepted = listener.AcceptSocketAsync();
             Assert.True(accepted.Wait(10000), "the script did not connect");
-            return Service = accepted.Result;
+            Service = accepted.Result;
+            Service.NoDelay = true;
+            return Service;
         }
 
         public int Send(string code, int quantity = 0, int duration = 0)
