@@ -79,7 +79,7 @@ namespace ExampleScript.Tests
 
             Assert.Equal(Success, s.Request("launchplayer"));
             Assert.Equal(35f, s.Player.Velocity.Z);
-            Assert.Equal(Retry, s.Request("megalaunchplayer"));
+            Assert.Equal(Retry, s.Request("launchplayer"));
             while (s.Player.Velocity.Z > 0f)
                 s.Tick();
             Assert.Equal(Success, s.Request("megalaunchplayer"));

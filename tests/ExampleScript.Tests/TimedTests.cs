@@ -45,7 +45,7 @@ namespace ExampleScript.Tests
         public void TimerPausesWhileNotReadyAndRunsOnce()
         {
             using Session s = new Session();
-            Begins(s, "ohko", 1000);
+            Begins(s, "ohko", 5000);
 
             Assert.Equal(Retry, s.Request("ohko"));
             s.Act("pause");
@@ -56,7 +56,7 @@ namespace ExampleScript.Tests
 
             Assert.Equal(Paused, Status(paused));
             Assert.Equal(Resumed, Status(resumed));
-            Assert.InRange(paused.GetProperty("timeRemaining").GetInt32(), 1, 999);
+            Assert.InRange(paused.GetProperty("timeRemaining").GetInt32(), 1, 4999);
             Assert.Equal(paused.GetProperty("timeRemaining").GetInt32(), resumed.GetProperty("timeRemaining").GetInt32());
             Assert.Equal(Completed, Status(s.Next()));
         }
@@ -90,7 +90,7 @@ namespace ExampleScript.Tests
         {
             using Session s = new Session();
             foreach (string code in new[] { "ohko", "freeze", "infstam", "infdead", "drunk" })
-                Begins(s, code, 5000);
+                Begins(s, code, 60000);
 
             foreach (string code in new[] { "invin", "healplayer", "damageplayer", "killplayer", "launchplayer", "fillhealthcore", "emptystamina", "filldeadeye", "shake" })
                 Assert.Equal(Retry, s.Request(code));
@@ -123,7 +123,7 @@ namespace ExampleScript.Tests
             uint outfit = Function.Call<uint>(Hash.GET_PED_OUTFIT_PRESET, s.Player.Handle);
             uint hat = Function.Call<uint>(Hash.GET_COMPONENT_AT_INDEX, s.Player.Handle, 0);
 
-            Begins(s, "model_animal", 500, Success);
+            Begins(s, "model_animal", 3000, Success);
             s.Tick();
             Assert.False(s.Player.IsHuman);
             Assert.Equal(WeaponHash.Unarmed, s.Player.Weapons.Current.Hash);

@@ -36,7 +36,7 @@ namespace RDR2.Native
         }
 
         /// <summary>
-        /// Reads answer from the state and print nothing; every other call is printed.
+        /// Reads are answered from the state and print nothing; every other call is printed.
         /// </summary>
         private static unsafe object Invoke(Hash hash, InputArgument[] args)
         {
