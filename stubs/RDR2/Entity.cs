@@ -60,7 +60,6 @@ namespace RDR2
 
         public bool FreezePosition
         {
-            get { return frozen; }
             set
             {
                 if (frozen != value)

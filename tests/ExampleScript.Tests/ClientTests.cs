@@ -72,24 +72,23 @@ namespace ExampleScript.Tests
         {
             using Session s = new Session();
 
+            string shown = s.TickUntil("Subtitle: Crowd Control Connected");
             s.Tick(30);
 
-            Assert.Equal(1, Count(s.Shown(), "Subtitle: Crowd Control Connected"));
+            Assert.Equal(1, Count(shown + s.Shown(), "Subtitle: Crowd Control Connected"));
         }
 
         [Fact]
         public void ClientConnectsAgainAfterTheServiceComesBack()
         {
             using Session s = new Session();
-            s.Tick();
+            s.TickUntil("Subtitle: Crowd Control Connected");
             s.Service.Close();
 
-            while (!s.Shown().Contains("Subtitle: Disconnected from Crowd Control"))
-                s.Tick();
+            s.TickUntil("Subtitle: Disconnected from Crowd Control");
             s.Accept();
-            s.Tick();
+            s.TickUntil("Subtitle: Crowd Control Connected");
 
-            Assert.Contains("Subtitle: Crowd Control Connected", s.Shown());
             Assert.Equal(Success, s.Request("givemoney"));
         }
 

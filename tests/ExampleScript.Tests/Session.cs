@@ -139,6 +139,22 @@ namespace ExampleScript.Tests
             }
         }
 
+        /// <summary>
+        /// Ticks the host until it has printed the line; returns all it printed meanwhile.
+        /// </summary>
+        public string TickUntil(string line)
+        {
+            Stopwatch clock = Stopwatch.StartNew();
+            string shown = Shown();
+            while (!shown.Contains(line))
+            {
+                Assert.True(clock.ElapsedMilliseconds < 10000, "not shown: " + line);
+                Tick();
+                shown += Shown();
+            }
+            return shown;
+        }
+
         public void Act(string action)
         {
             Assert.True(ScriptHost.Act(action));

@@ -169,8 +169,7 @@ namespace ExampleScript.Tests
             Assert.False(s.Player.IsHuman);
 
             s.Service.Close();
-            while (!s.Shown().Contains("Subtitle: Disconnected from Crowd Control"))
-                s.Tick();
+            s.TickUntil("Subtitle: Disconnected from Crowd Control");
 
             Assert.Equal(playerModel, s.Player.Model.Hash);
             Assert.Equal(WeaponHash.Revolver, s.Player.Weapons.Current.Hash);
