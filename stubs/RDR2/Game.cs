@@ -10,15 +10,14 @@ namespace RDR2
         public static Player Player { get; private set; }
         public static bool MissionFlag { get; internal set; }
         public static bool IsPaused { get; internal set; }
-        public static bool IsLoading { get; internal set; }
-        public static float FPS { get; internal set; } = 60f;
+        public static bool IsLoading => false;
+        public static float FPS => 60f;
         public static GlobalCollection Globals { get; } = new GlobalCollection();
 
         internal static void Reset()
         {
             MissionFlag = false;
             IsPaused = false;
-            IsLoading = false;
             World.Reset();
             Model.Reset();
             Native.Function.Reset();
