@@ -1624,7 +1624,7 @@ namespace ExampleScript
         /// </summary>
         public static CrowdResponse ChangeModel(ControlClient client, CrowdRequest req)
         {
-            CrowdResponse.Status resp = CrowdResponse.Status.STATUS_SUCCESS;
+            CrowdResponse.Status resp = (CrowdResponse.Status)CrowdStatus.Status.STATUS_TIMED;
             string message = "";
 
             PedHash[] valid_model =
@@ -1721,6 +1721,14 @@ namespace ExampleScript
 
             Log("Model change: " + model.ToString("X"));
 
+            TimerEntry entry = StartTimed(req, 60000);
+
+            if (entry == null)
+            {
+                resp = CrowdResponse.Status.STATUS_RETRY;
+                return new CrowdResponse(req.GetReqID(), resp, message);
+            }
+
             // Attributes are saved only when leaving one of the two player models. A swap from one
             // swapped model to another keeps the first save.
             curmodel = Game.Player.Character.Model;
@@ -1734,18 +1742,8 @@ namespace ExampleScript
             
             targetmodel = new Model(model);
 
-            // If a model timer with this code already runs, the model request above is left
-            // pending with no timer to revert it.
-            TimerEntry entry = StartTimed(req, 60000);
-
-            if (entry == null)
-            {
-                resp = CrowdResponse.Status.STATUS_RETRY;
-                return new CrowdResponse(req.GetReqID(), resp, message);
-            }
-
             // A SUCCESS with the duration is sent directly on the socket, and the returned
-            // response is sent again by RequestCycle.
+            // TIMED response is sent by RequestCycle.
             new CrowdResponse(req.id, CrowdResponse.Status.STATUS_SUCCESS, "", (int)((entry.dur * 1000) / Game.FPS)).Send(ControlClient.Socket);
 
             return new CrowdResponse(req.GetReqID(), resp, message, (int)((entry.dur * 1000) / Game.FPS));
@@ -1978,13 +1976,15 @@ namespace ExampleScript
             CrowdResponse.Status resp = CrowdResponse.Status.STATUS_SUCCESS;
             string message = "";
 
-            Function.Call(Hash.GET_WANTED_LEVEL, Game.Player.Handle, 5000);
+            int oldright = Function.Call<int>(Hash.GET_PLAYER_WANTED_RIGHT, Game.Player.Handle);
+
+            Function.Call(Hash.SET_PLAYER_WANTED_LEVEL, Game.Player.Handle, oldright + 5000);
 
             return new CrowdResponse(req.GetReqID(), resp, message);
         }
 
         /// <summary>
-        /// The new wanted value is the current value plus 5000.
+        /// The new wanted value is the current value minus 5000.
         /// </summary>
         public static CrowdResponse WantedDown(ControlClient client, CrowdRequest req)
         {
@@ -1993,7 +1993,7 @@ namespace ExampleScript
 
             int oldright = Function.Call<int>(Hash.GET_PLAYER_WANTED_RIGHT, Game.Player.Handle);
 
-            Function.Call(Hash.SET_PLAYER_WANTED_LEVEL, Game.Player.Handle, oldright + 5000);
+            Function.Call(Hash.SET_PLAYER_WANTED_LEVEL, Game.Player.Handle, oldright - 5000);
 
             return new CrowdResponse(req.GetReqID(), resp, message);
         }
@@ -2280,8 +2280,8 @@ namespace ExampleScript
         }
 
         /// <summary>
-        /// Uses the same checks as KillCar but searches out to 50 units. It still stops after the
-        /// first vehicle.
+        /// Uses the same checks as KillCar but searches out to 50 units, and explodes every
+        /// vehicle that passes them.
         /// </summary>
         public static CrowdResponse KillCars(ControlClient client, CrowdRequest req)
         {
@@ -2318,7 +2318,6 @@ namespace ExampleScript
 
                             World.AddExplosion(element.Position, 3, 0.5f, 0.5f);
                             resp = CrowdResponse.Status.STATUS_SUCCESS;
-                            break;
                         }
                     }
                 }

@@ -94,15 +94,15 @@ namespace ExampleScript.Tests
         }
 
         [Fact]
-        public void WantedDownAddsToTheWantedLevel()
+        public void WantedUpAndDownMoveTheWantedLevelBy5000()
         {
             using Session s = new Session();
 
-            Assert.Equal(Success, s.Request("wanteddown"));
-            Assert.Equal(Success, s.Request("wanteddown"));
-            Assert.Equal(10000, Function.Call<int>(Hash.GET_PLAYER_WANTED_RIGHT, Game.Player.Handle));
             Assert.Equal(Success, s.Request("wantedup"));
-            Assert.Contains("GET_WANTED_LEVEL(0, 5000)", s.Shown());
+            Assert.Equal(Success, s.Request("wantedup"));
+            Assert.Equal(10000, Function.Call<int>(Hash.GET_PLAYER_WANTED_RIGHT, Game.Player.Handle));
+            Assert.Equal(Success, s.Request("wanteddown"));
+            Assert.Equal(5000, Function.Call<int>(Hash.GET_PLAYER_WANTED_RIGHT, Game.Player.Handle));
         }
 
         [Theory]

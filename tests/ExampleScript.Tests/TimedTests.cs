@@ -10,10 +10,10 @@ namespace ExampleScript.Tests
     {
         private const int playerModel = 0xB69710;
 
-        private static void Begins(Session s, string code, int duration, int answer = Timed)
+        private static void Begins(Session s, string code, int duration)
         {
             int id = s.Send(code, duration: duration);
-            foreach (int status in new[] { Success, answer })
+            foreach (int status in new[] { Success, Timed })
             {
                 JsonElement message = s.Next();
                 Assert.Equal(id, message.GetProperty("id").GetInt32());
@@ -123,9 +123,13 @@ namespace ExampleScript.Tests
             uint outfit = Function.Call<uint>(Hash.GET_PED_OUTFIT_PRESET, s.Player.Handle);
             uint hat = Function.Call<uint>(Hash.GET_COMPONENT_AT_INDEX, s.Player.Handle, 0);
 
-            Begins(s, "model_animal", 3000, Success);
+            Begins(s, "model_animal", 3000);
             s.Tick();
             Assert.False(s.Player.IsHuman);
+            int animal = s.Player.Model.Hash;
+            Assert.Equal(Retry, s.Request("model_animal"));
+            s.Tick();
+            Assert.Equal(animal, s.Player.Model.Hash);
             Assert.Equal(WeaponHash.Unarmed, s.Player.Weapons.Current.Hash);
             Assert.Equal(Retry, s.Request("giveammo"));
             Assert.Equal(Completed, Status(s.Next()));
@@ -149,7 +153,7 @@ namespace ExampleScript.Tests
             Assert.Equal(Retry, s.Request("model_stranger"));
             s.Act("exit");
 
-            Begins(s, "model_stranger", 60000, Success);
+            Begins(s, "model_stranger", 60000);
             s.Tick();
             Assert.NotEqual(playerModel, s.Player.Model.Hash);
             s.Act("die");
@@ -164,7 +168,7 @@ namespace ExampleScript.Tests
         public void DisconnectRevertsAChangedModelAtOnce()
         {
             using Session s = new Session();
-            Begins(s, "model_animal", 60000, Success);
+            Begins(s, "model_animal", 60000);
             s.Tick();
             Assert.False(s.Player.IsHuman);
 

@@ -126,10 +126,12 @@ namespace ExampleScript.Tests
             Assert.Equal(Success, s.Request("spawncar"));
             Vehicle near = World.GetAllVehicles()[0];
             Vehicle far = World.CreateVehicle((VehicleHash)3015988546u, new Vector3(0f, 30f, 0f), 0f);
+            Vehicle other = World.CreateVehicle((VehicleHash)3015988546u, new Vector3(0f, -40f, 0f), 0f);
 
             Assert.Equal(Retry, s.Request("killcar"));
             Assert.Equal(Success, s.Request("killcars"));
             Assert.True(far.IsDead);
+            Assert.True(other.IsDead);
             Assert.False(near.IsDead);
             Assert.Equal(Success, s.Request("repaircars"));
             Assert.True(far.IsDriveable);
@@ -137,6 +139,9 @@ namespace ExampleScript.Tests
             s.Act("car");
             Assert.Equal(Success, s.Request("launchcar"));
             Assert.Equal(20f, far.Velocity.Z);
+            Assert.Equal(0f, other.Velocity.Z);
+            Assert.Equal(Success, s.Request("launchcars"));
+            Assert.Equal(20f, other.Velocity.Z);
             Assert.Equal(Retry, s.Request("launchcars"));
             Assert.Equal(0f, near.Velocity.Z);
         }
