@@ -146,7 +146,7 @@ namespace ExampleScript
             client.NetworkCycle();
 
             // Sends the initial availability of mission-limited effects. After this, OnTick
-            // resends only when the flag changes.
+            // resends when the flag changes, and on connecting during a mission.
             ismission = Game.MissionFlag;
             UpdateMissionEffects();
         }
@@ -170,6 +170,10 @@ namespace ExampleScript
                 {
                     Screen.ShowSubtitle("Crowd Control Connected");
                     client.connectmsg = false;
+                    // The constructor's report is lost when it runs before the connection, so a
+                    // mission that is already on is reported now.
+                    if (ismission)
+                        UpdateMissionEffects();
                 }
                 if (client.disconnectmsg)
                 {
@@ -2057,8 +2061,8 @@ namespace ExampleScript
         /// </summary>
         public unsafe struct ScriptedSpeechParams
         {
-            public char* speechName;
-            public char* voiceName;
+            public byte* speechName;
+            public byte* voiceName;
             public long variation;
             public ulong speechParamHash;
             public ulong listenerPed;
@@ -2085,12 +2089,13 @@ namespace ExampleScript
             speech.v8 = 1;
 
 
-            // The strings are pinned with fixed, so their addresses stay valid only inside these
-            // blocks. The native call must stay nested inside both.
-            fixed (char* str = "ALERT_POSSIBLE_SUSPECT_MALE_01")
+            // The native reads zero-ended byte strings. They are pinned with fixed, so their
+            // addresses stay valid only inside these blocks. The native call must stay nested
+            // inside both.
+            fixed (byte* str = "ALERT_POSSIBLE_SUSPECT_MALE_01\0"u8)
             {
                 speech.speechName = str;
-                fixed (char* speechType = "0405_U_M_M_RhdSheriff_01")
+                fixed (byte* speechType = "0405_U_M_M_RhdSheriff_01\0"u8)
                 {
                     speech.voiceName = speechType;
                     Function.Call(Hash.PLAY_PED_AMBIENT_SPEECH_NATIVE, Game.Player.Character.Handle, (int*)&speech);
@@ -3327,8 +3332,8 @@ namespace ExampleScript
                 status = CrowdStatus.Status.STATUS_AVAIL;
 
             // Nothing is sent before a socket exists. The constructor's call may run before the
-            // connection is made, and OnTick repeats the update only when the mission flag
-            // changes.
+            // connection is made, so OnTick repeats the update on connecting during a mission,
+            // and whenever the mission flag changes.
             if (ControlClient.Socket == null)
                 return;
 

@@ -204,6 +204,7 @@ namespace ExampleScript.Tests
                 }
             }
 
+            s.TickUntil("Subtitle: Crowd Control Connected");
             s.Act("mission");
             JsonElement first = s.NextStatus();
             // The constructor's own report comes first when the connection was quicker than it.
@@ -225,6 +226,7 @@ namespace ExampleScript.Tests
             string shown = s.Shown();
             Assert.Contains("Subtitle: X: 0 Y: 0 Z: 0", shown);
             Assert.Contains("PLAY_PED_AMBIENT_SPEECH_NATIVE(1, 0x", shown);
+            Assert.Contains("Speech: ALERT_POSSIBLE_SUSPECT_MALE_01 in voice 0405_U_M_M_RhdSheriff_01", shown);
         }
     }
 }

@@ -2,6 +2,7 @@
 // plain state here; every call that changes the game is printed with its arguments.
 using System;
 using System.Globalization;
+using System.Runtime.InteropServices;
 
 namespace RDR2.Native
 {
@@ -123,6 +124,11 @@ namespace RDR2.Native
                     break;
                 case Hash.SET_AMMO_IN_CLIP:
                     args[0].Ped.Weapons[args[1].UInt].AmmoInClip = args[2].Int;
+                    break;
+                case Hash.PLAY_PED_AMBIENT_SPEECH_NATIVE:
+                    // The params start with two pointers to zero-ended byte strings: the speech and the voice.
+                    IntPtr* speech = (IntPtr*)args[1].Pointer;
+                    ScriptHost.Show("Speech: " + Marshal.PtrToStringUTF8(speech[0]) + " in voice " + Marshal.PtrToStringUTF8(speech[1]));
                     break;
             }
             return 0;
