@@ -1754,15 +1754,15 @@ namespace ExampleScript
         }
 
         /// <summary>
-        /// Removes the weapon in hand. It refuses while an animal, unarmed, or holding 0xA2719263,
-        /// the same hash left out of saves.
+        /// Removes the weapon in hand. It refuses while an animal, with no weapon in hand, or
+        /// holding WeaponHash.Unarmed, the same hash left out of saves.
         /// </summary>
         public static CrowdResponse TakeWeapon(ControlClient client, CrowdRequest req)
         {
             CrowdResponse.Status resp = CrowdResponse.Status.STATUS_SUCCESS;
             string message = "";
 
-            if ((!isanimal) && (Game.Player.Character.Weapons.Current != null && Game.Player.Character.Weapons.Current.Hash != unchecked((WeaponHash)0xA2719263)))
+            if ((!isanimal) && (Game.Player.Character.Weapons.Current != null && Game.Player.Character.Weapons.Current.Hash != WeaponHash.Unarmed))
             {
                 Game.Player.Character.Weapons.Remove(Game.Player.Character.Weapons.Current);
             }
@@ -1783,7 +1783,7 @@ namespace ExampleScript
             string message = "";
             int maxamount = 0;
 
-            if ((!isanimal) && (Game.Player.Character.Weapons.Current != null && Game.Player.Character.Weapons.Current.Hash != unchecked((WeaponHash)0xA2719263)))
+            if ((!isanimal) && (Game.Player.Character.Weapons.Current != null && Game.Player.Character.Weapons.Current.Hash != WeaponHash.Unarmed))
             {
                 switch (Game.Player.Character.Weapons.Current.AmmoType)
                 {
@@ -1839,7 +1839,7 @@ namespace ExampleScript
             string message = "";
             int maxamount = 0;
 
-            if ((!isanimal) && (Game.Player.Character.Weapons.Current != null && Game.Player.Character.Weapons.Current.Hash != unchecked((WeaponHash)0xA2719263) && Game.Player.Character.Weapons.Current.Ammo > 0))
+            if ((!isanimal) && (Game.Player.Character.Weapons.Current != null && Game.Player.Character.Weapons.Current.Hash != WeaponHash.Unarmed && Game.Player.Character.Weapons.Current.Ammo > 0))
             {
                 switch (Game.Player.Character.Weapons.Current.AmmoType)
                 {
@@ -1887,7 +1887,7 @@ namespace ExampleScript
             string message = "";
             int maxamount = 0;
 
-            if ((!isanimal) && (Game.Player.Character.Weapons.Current != null && Game.Player.Character.Weapons.Current.Hash != unchecked((WeaponHash)0xA2719263)))
+            if ((!isanimal) && (Game.Player.Character.Weapons.Current != null && Game.Player.Character.Weapons.Current.Hash != WeaponHash.Unarmed))
             {
                 switch (Game.Player.Character.Weapons.Current.AmmoType)
                 {
@@ -1939,7 +1939,7 @@ namespace ExampleScript
             string message = "";
             int maxamount = 0;
 
-            if ((!isanimal) && (Game.Player.Character.Weapons.Current != null && Game.Player.Character.Weapons.Current.Hash != unchecked((WeaponHash)0xA2719263) && Game.Player.Character.Weapons.Current.Ammo > 0))
+            if ((!isanimal) && (Game.Player.Character.Weapons.Current != null && Game.Player.Character.Weapons.Current.Hash != WeaponHash.Unarmed && Game.Player.Character.Weapons.Current.Ammo > 0))
             {
                 switch (Game.Player.Character.Weapons.Current.AmmoType)
                 {
@@ -3447,8 +3447,8 @@ namespace ExampleScript
 
         /// <summary>
         /// Records every weapon the player holds before an animal model removes them. For the
-        /// weapon in hand, the clip and equipped state are also stored. 0xA2719263 is left out
-        /// here, as in the ammo effects.
+        /// weapon in hand, the clip and equipped state are also stored. WeaponHash.Unarmed is left
+        /// out here, as in the ammo effects.
         /// </summary>
         private static void SaveWeapons()
         {
@@ -3465,7 +3465,7 @@ namespace ExampleScript
                 // saved and restored.
                 foreach (WeaponHash wep in Enum.GetValues(typeof(WeaponHash)))
                 {
-                    if (Game.Player.Character.Weapons.HasWeapon((uint)wep) && wep != unchecked((WeaponHash)0xA2719263))
+                    if (Game.Player.Character.Weapons.HasWeapon((uint)wep) && wep != WeaponHash.Unarmed)
                     {
                         if (Game.Player.Character.Weapons.Current != null && Game.Player.Character.Weapons.Current.Hash == wep)
                         {
