@@ -964,9 +964,9 @@ namespace ExampleScript
                 (PedHash)653445543u, (PedHash)2913723788u, (PedHash)4133939335u
             };
 
-            PedHash enemy = spawns[rnd.Next(spawns.Length)];
+            PedHash model = spawns[rnd.Next(spawns.Length)];
 
-            spawned = World.CreatePed(enemy, Game.Player.Character.Position + (Game.Player.Character.ForwardVector * 3f), 0f, true, true);
+            spawned = World.CreatePed(model, Game.Player.Character.Position + (Game.Player.Character.ForwardVector * 3f), 0f, true, true);
             spawned.Task.WanderAround();
 
             AddSpawn(spawned);
@@ -988,13 +988,13 @@ namespace ExampleScript
                 (PedHash)653445543u, (PedHash)2913723788u, (PedHash)4133939335u
             };
             
-            PedHash enemy;
+            PedHash model;
 
             Ped spawned;
             for (int i = 0; i < 8; i++)
             {
-                enemy = spawns[rnd.Next(spawns.Length)];
-                spawned = World.CreatePed(enemy, Game.Player.Character.Position.Around(3f), 0f, true, true);
+                model = spawns[rnd.Next(spawns.Length)];
+                spawned = World.CreatePed(model, Game.Player.Character.Position.Around(3f), 0f, true, true);
                 spawned.Task.WanderAround();
 
                 AddSpawn(spawned);
@@ -1253,11 +1253,11 @@ namespace ExampleScript
                             {
                                 // The three mount handles are read again for every candidate
                                 // horse. A return of 0 matches no real ped handle.
-                                int horse1 = Function.Call<int>(Hash.GET_PLAYERS_LAST_MOUNT, Game.Player.Handle);
-                                int horse2 = Function.Call<int>(Hash.GET_MOUNT_IS_IN_VEHICLE, Game.Player.Handle);
-                                int horse3 = Function.Call<int>(Hash.GET_MOUNT_IS_ON_VEHICLE, Game.Player.Handle);
+                                int lastMount = Function.Call<int>(Hash.GET_PLAYERS_LAST_MOUNT, Game.Player.Handle);
+                                int mountInVehicle = Function.Call<int>(Hash.GET_MOUNT_IS_IN_VEHICLE, Game.Player.Handle);
+                                int mountOnVehicle = Function.Call<int>(Hash.GET_MOUNT_IS_ON_VEHICLE, Game.Player.Handle);
 
-                                if (element.Handle != horse1 && element.Handle != horse2 && element.Handle != horse3)
+                                if (element.Handle != lastMount && element.Handle != mountInVehicle && element.Handle != mountOnVehicle)
                                 {
                                     element.ApplyDamage(500);
                                     resp = CrowdResponse.Status.STATUS_SUCCESS;
@@ -1297,11 +1297,11 @@ namespace ExampleScript
                             bool ishorse = Function.Call<bool>(Hash.IS_MODEL_A_HORSE, element.Model.Hash);
                             if (ishorse)
                             {
-                                int horse1 = Function.Call<int>(Hash.GET_PLAYERS_LAST_MOUNT, Game.Player.Handle);
-                                int horse2 = Function.Call<int>(Hash.GET_MOUNT_IS_IN_VEHICLE, Game.Player.Handle);
-                                int horse3 = Function.Call<int>(Hash.GET_MOUNT_IS_ON_VEHICLE, Game.Player.Handle);
+                                int lastMount = Function.Call<int>(Hash.GET_PLAYERS_LAST_MOUNT, Game.Player.Handle);
+                                int mountInVehicle = Function.Call<int>(Hash.GET_MOUNT_IS_IN_VEHICLE, Game.Player.Handle);
+                                int mountOnVehicle = Function.Call<int>(Hash.GET_MOUNT_IS_ON_VEHICLE, Game.Player.Handle);
 
-                                if (element.Handle != horse1 && element.Handle != horse2 && element.Handle != horse3)
+                                if (element.Handle != lastMount && element.Handle != mountInVehicle && element.Handle != mountOnVehicle)
                                 {
                                     element.ApplyDamage(500);
                                     resp = CrowdResponse.Status.STATUS_SUCCESS;
@@ -1340,11 +1340,11 @@ namespace ExampleScript
                             bool ishorse = Function.Call<bool>(Hash.IS_MODEL_A_HORSE, element.Model.Hash);
                             if (ishorse)
                             {
-                                int horse1 = Function.Call<int>(Hash.GET_PLAYERS_LAST_MOUNT, Game.Player.Handle);
-                                int horse2 = Function.Call<int>(Hash.GET_MOUNT_IS_IN_VEHICLE, Game.Player.Handle);
-                                int horse3 = Function.Call<int>(Hash.GET_MOUNT_IS_ON_VEHICLE, Game.Player.Handle);
+                                int lastMount = Function.Call<int>(Hash.GET_PLAYERS_LAST_MOUNT, Game.Player.Handle);
+                                int mountInVehicle = Function.Call<int>(Hash.GET_MOUNT_IS_IN_VEHICLE, Game.Player.Handle);
+                                int mountOnVehicle = Function.Call<int>(Hash.GET_MOUNT_IS_ON_VEHICLE, Game.Player.Handle);
 
-                                if (element.Handle != horse1 && element.Handle != horse2 && element.Handle != horse3)
+                                if (element.Handle != lastMount && element.Handle != mountInVehicle && element.Handle != mountOnVehicle)
                                 {
                                     element.ApplyForce(new Vector3(0f, 0f, 40f));
                                     resp = CrowdResponse.Status.STATUS_SUCCESS;
@@ -1384,11 +1384,11 @@ namespace ExampleScript
                             bool ishorse = Function.Call<bool>(Hash.IS_MODEL_A_HORSE, element.Model.Hash);
                             if (ishorse)
                             {
-                                int horse1 = Function.Call<int>(Hash.GET_PLAYERS_LAST_MOUNT, Game.Player.Handle);
-                                int horse2 = Function.Call<int>(Hash.GET_MOUNT_IS_IN_VEHICLE, Game.Player.Handle);
-                                int horse3 = Function.Call<int>(Hash.GET_MOUNT_IS_ON_VEHICLE, Game.Player.Handle);
+                                int lastMount = Function.Call<int>(Hash.GET_PLAYERS_LAST_MOUNT, Game.Player.Handle);
+                                int mountInVehicle = Function.Call<int>(Hash.GET_MOUNT_IS_IN_VEHICLE, Game.Player.Handle);
+                                int mountOnVehicle = Function.Call<int>(Hash.GET_MOUNT_IS_ON_VEHICLE, Game.Player.Handle);
 
-                                if (element.Handle != horse1 && element.Handle != horse2 && element.Handle != horse3)
+                                if (element.Handle != lastMount && element.Handle != mountInVehicle && element.Handle != mountOnVehicle)
                                 {
                                     element.ApplyForce(new Vector3(0f, 0f, 40f));
                                     resp = CrowdResponse.Status.STATUS_SUCCESS;
@@ -1459,11 +1459,11 @@ namespace ExampleScript
                             bool ishorse = Function.Call<bool>(Hash.IS_MODEL_A_HORSE, element.Model.Hash);
                             if (ishorse)
                             {
-                                int horse1 = Function.Call<int>(Hash.GET_PLAYERS_LAST_MOUNT, Game.Player.Handle);
-                                int horse2 = Function.Call<int>(Hash.GET_MOUNT_IS_IN_VEHICLE, Game.Player.Handle);
-                                int horse3 = Function.Call<int>(Hash.GET_MOUNT_IS_ON_VEHICLE, Game.Player.Handle);
+                                int lastMount = Function.Call<int>(Hash.GET_PLAYERS_LAST_MOUNT, Game.Player.Handle);
+                                int mountInVehicle = Function.Call<int>(Hash.GET_MOUNT_IS_IN_VEHICLE, Game.Player.Handle);
+                                int mountOnVehicle = Function.Call<int>(Hash.GET_MOUNT_IS_ON_VEHICLE, Game.Player.Handle);
 
-                                if (element.Handle != horse1 && element.Handle != horse2 && element.Handle != horse3)
+                                if (element.Handle != lastMount && element.Handle != mountInVehicle && element.Handle != mountOnVehicle)
                                 {
                                     Function.Call(Hash.REVIVE_INJURED_PED, element.Handle);
                                     resp = CrowdResponse.Status.STATUS_SUCCESS;
@@ -1631,7 +1631,7 @@ namespace ExampleScript
             CrowdResponse.Status resp = (CrowdResponse.Status)CrowdStatus.Status.STATUS_TIMED;
             string message = "";
 
-            PedHash[] valid_model =
+            PedHash[] valid_gang =
                 {
                     (PedHash)1944593012u,
                     (PedHash)1225208808u,
@@ -1703,7 +1703,7 @@ namespace ExampleScript
                 case "model_gang":
                     do
                     {
-                        model = valid_model[rnd.Next(valid_model.Length)];
+                        model = valid_gang[rnd.Next(valid_gang.Length)];
                         curmodel = Game.Player.Character.Model;
                     } while ((int)model == curmodel.Hash);
                     targetanimal = false;
@@ -2092,12 +2092,12 @@ namespace ExampleScript
             // The native reads zero-ended byte strings. They are pinned with fixed, so their
             // addresses stay valid only inside these blocks. The native call must stay nested
             // inside both.
-            fixed (byte* str = "ALERT_POSSIBLE_SUSPECT_MALE_01\0"u8)
+            fixed (byte* speechName = "ALERT_POSSIBLE_SUSPECT_MALE_01\0"u8)
             {
-                speech.speechName = str;
-                fixed (byte* speechType = "0405_U_M_M_RhdSheriff_01\0"u8)
+                speech.speechName = speechName;
+                fixed (byte* voiceName = "0405_U_M_M_RhdSheriff_01\0"u8)
                 {
-                    speech.voiceName = speechType;
+                    speech.voiceName = voiceName;
                     Function.Call(Hash.PLAY_PED_AMBIENT_SPEECH_NATIVE, Game.Player.Character.Handle, (int*)&speech);
                 }
             }
@@ -2121,9 +2121,9 @@ namespace ExampleScript
                 (VehicleHash)1745694728u, (VehicleHash)4011804713u, (VehicleHash)2428834674u
             };
 
-            VehicleHash enemy = spawns[rnd.Next(spawns.Length)];
+            VehicleHash model = spawns[rnd.Next(spawns.Length)];
 
-            Vehicle spawned = World.CreateVehicle(enemy, Game.Player.Character.Position + (Game.Player.Character.ForwardVector * 3f), Game.Player.Character.Heading + 90f);
+            Vehicle spawned = World.CreateVehicle(model, Game.Player.Character.Position + (Game.Player.Character.ForwardVector * 3f), Game.Player.Character.Heading + 90f);
             spawned.PlaceOnGround();
             AddSpawn(spawned);
 
@@ -2135,9 +2135,9 @@ namespace ExampleScript
             CrowdResponse.Status resp = CrowdResponse.Status.STATUS_SUCCESS;
             string message = "";
 
-            VehicleHash enemy = (VehicleHash)1588640480u;
+            VehicleHash model = (VehicleHash)1588640480u;
 
-            Vehicle spawned = World.CreateVehicle(enemy, Game.Player.Character.Position + (Game.Player.Character.ForwardVector * 4f), Game.Player.Character.Heading + 90f);
+            Vehicle spawned = World.CreateVehicle(model, Game.Player.Character.Position + (Game.Player.Character.ForwardVector * 4f), Game.Player.Character.Heading + 90f);
             spawned.PlaceOnGround();
             AddSpawn(spawned);
 
@@ -2149,9 +2149,9 @@ namespace ExampleScript
             CrowdResponse.Status resp = CrowdResponse.Status.STATUS_SUCCESS;
             string message = "";
 
-            VehicleHash enemy = (VehicleHash)164947977u;
+            VehicleHash model = (VehicleHash)164947977u;
 
-            Vehicle spawned = World.CreateVehicle(enemy, Game.Player.Character.Position + (Game.Player.Character.ForwardVector * 4f), Game.Player.Character.Heading + 90f);
+            Vehicle spawned = World.CreateVehicle(model, Game.Player.Character.Position + (Game.Player.Character.ForwardVector * 4f), Game.Player.Character.Heading + 90f);
             spawned.PlaceOnGround();
             AddSpawn(spawned);
 
@@ -2193,9 +2193,9 @@ namespace ExampleScript
                 (PedHash)900144280u
             };
 
-            PedHash enemy = spawns[rnd.Next(spawns.Length)];
+            PedHash model = spawns[rnd.Next(spawns.Length)];
 
-            Ped spawned = World.CreatePed(enemy, Game.Player.Character.Position + (Game.Player.Character.ForwardVector * 3f), Game.Player.Character.Heading + 90f, true, false);
+            Ped spawned = World.CreatePed(model, Game.Player.Character.Position + (Game.Player.Character.ForwardVector * 3f), Game.Player.Character.Heading + 90f, true, false);
             AddSpawn(spawned);
             return new CrowdResponse(req.GetReqID(), resp, message);
         }
@@ -2712,14 +2712,14 @@ namespace ExampleScript
 
             // The native writes the current and next weather into these locals through their
             // addresses.
-            uint weather1, weather2;
+            uint currentWeather, nextWeather;
             float transition;
 
-            Function.Call(Hash.GET_WEATHER_TYPE_TRANSITION, &weather1, &weather2, &transition);
+            Function.Call(Hash.GET_WEATHER_TYPE_TRANSITION, &currentWeather, &nextWeather, &transition);
 
             // Refused if the target is already the current or incoming weather, or if the code
             // matched no case and changeto stayed 0.
-            if (changeto == weather1 || changeto == weather2 || changeto == 0)
+            if (changeto == currentWeather || changeto == nextWeather || changeto == 0)
             {
                 resp = CrowdResponse.Status.STATUS_RETRY;
                 return new CrowdResponse(req.GetReqID(), resp, "");
@@ -3153,16 +3153,16 @@ namespace ExampleScript
                 case "reload":
                     if (Game.Player.Character.Weapons.Current != null)
                     {
-                        int p0 = 0;
-                        // GET_AMMO_IN_CLIP writes the clip count into p0 through the pointer, so
-                        // p0 must be a local whose address stays fixed for the call.
-                        bool reloading = Function.Call<bool>(Hash.GET_AMMO_IN_CLIP, Game.Player.Character.Handle, &p0, (uint)Game.Player.Character.Weapons.Current.Hash);
+                        int ammoInClip = 0;
+                        // GET_AMMO_IN_CLIP writes the clip count into ammoInClip through the
+                        // pointer, so it must be a local whose address stays fixed for the call.
+                        bool reloading = Function.Call<bool>(Hash.GET_AMMO_IN_CLIP, Game.Player.Character.Handle, &ammoInClip, (uint)Game.Player.Character.Weapons.Current.Hash);
                         if (reloading)
                         {
                             // The clip is cut to one round only when it holds more than one, which
                             // forces a reload after every shot while leaving the last round
                             // usable.
-                            if (p0 > 1)
+                            if (ammoInClip > 1)
                                 Function.Call(Hash.SET_AMMO_IN_CLIP, Game.Player.Character.Handle, (uint)Game.Player.Character.Weapons.Current.Hash, 1);
                         }
                     }
@@ -3273,20 +3273,20 @@ namespace ExampleScript
             {
                 for (int i = 0; i < vspawns.Count; i++)
                 {
-                    Vehicle test = vspawns[i];
+                    Vehicle oldest = vspawns[i];
 
                     // The player's current vehicle is never deleted here. If every tracked vehicle
                     // is the player's, nothing is removed and the list grows past the limit.
-                    if (test == Game.Player.Character.CurrentVehicle)
+                    if (oldest == Game.Player.Character.CurrentVehicle)
                         continue;
 
-                    vspawns.Remove(test);
+                    vspawns.Remove(oldest);
 
                     // Deletion can throw if the game has already released the entity. The entry is
                     // dropped from the list either way.
                     try
                     {
-                        test.Delete();
+                        oldest.Delete();
                     }
                     catch { }
 
@@ -3303,13 +3303,13 @@ namespace ExampleScript
             // not it is still alive or in view.
             if (nspawns.Count >= 48)
             {
-                Ped test = nspawns[0];
+                Ped oldest = nspawns[0];
 
-                nspawns.Remove(test);
+                nspawns.Remove(oldest);
 
                 try
                 {
-                    test.Delete();
+                    oldest.Delete();
                 }
                 catch { }
             }
