@@ -358,9 +358,7 @@ namespace ExampleScript
             {
                 if (client == null || client.Requests.Count == 0) return;
 
-                CrowdRequest req = null;
-
-                req = client.Requests.Dequeue();
+                CrowdRequest req = client.Requests.Dequeue();
                 
                 string code = req.GetReqCode();
                 Log("Request for " + code);
@@ -416,10 +414,8 @@ namespace ExampleScript
             CrowdResponse.Status resp = CrowdResponse.Status.STATUS_SUCCESS;
             string message = "";
 
-            Ped pl = Game.Player.Character;
-
             // Ragdoll for 5000 ms, which uses the same value for its minimum and maximum time.
-            Function.Call(Hash.SET_PED_TO_RAGDOLL, pl, 5000, 5000, 0, false, false, false);
+            Function.Call(Hash.SET_PED_TO_RAGDOLL, Game.Player.Character, 5000, 5000, 0, false, false, false);
 
             return new CrowdResponse(req.GetReqID(), resp, message);
         }
@@ -829,9 +825,7 @@ namespace ExampleScript
 
             if (Game.Player.Character.Health < Game.Player.Character.MaxHealth)
             {
-                int health = Game.Player.Character.MaxHealth;
-
-                Game.Player.Character.Health = health;
+                Game.Player.Character.Health = Game.Player.Character.MaxHealth;
             }
             else
                 resp = CrowdResponse.Status.STATUS_RETRY;
@@ -956,8 +950,6 @@ namespace ExampleScript
             CrowdResponse.Status resp = CrowdResponse.Status.STATUS_SUCCESS;
             string message = "";
 
-            Ped spawned;
-
             PedHash[] spawns = {
                 (PedHash)2555706118u, (PedHash)785262586u, (PedHash)1778509231u, (PedHash)1759076651u,
                 (PedHash)1588546775u, (PedHash)2039554428u, (PedHash)4231829810u, (PedHash)2560739336u,
@@ -966,7 +958,7 @@ namespace ExampleScript
 
             PedHash model = spawns[rnd.Next(spawns.Length)];
 
-            spawned = World.CreatePed(model, Game.Player.Character.Position + (Game.Player.Character.ForwardVector * 3f), 0f, true, true);
+            Ped spawned = World.CreatePed(model, Game.Player.Character.Position + (Game.Player.Character.ForwardVector * 3f), 0f, true, true);
             spawned.Task.WanderAround();
 
             AddSpawn(spawned);
@@ -988,13 +980,10 @@ namespace ExampleScript
                 (PedHash)653445543u, (PedHash)2913723788u, (PedHash)4133939335u
             };
             
-            PedHash model;
-
-            Ped spawned;
             for (int i = 0; i < 8; i++)
             {
-                model = spawns[rnd.Next(spawns.Length)];
-                spawned = World.CreatePed(model, Game.Player.Character.Position.Around(3f), 0f, true, true);
+                PedHash model = spawns[rnd.Next(spawns.Length)];
+                Ped spawned = World.CreatePed(model, Game.Player.Character.Position.Around(3f), 0f, true, true);
                 spawned.Task.WanderAround();
 
                 AddSpawn(spawned);
@@ -1018,13 +1007,10 @@ namespace ExampleScript
                 (PedHash)653445543u, (PedHash)2913723788u, (PedHash)4133939335u
             };
 
-            PedHash enemy;
-
-            Ped spawned;
             for (int i = 0; i < 8; i++)
             {
-                enemy = spawns[rnd.Next(spawns.Length)];
-                spawned = World.CreatePed(enemy, Game.Player.Character.Position.Around(3f), 0f, true, true);
+                PedHash enemy = spawns[rnd.Next(spawns.Length)];
+                Ped spawned = World.CreatePed(enemy, Game.Player.Character.Position.Around(3f), 0f, true, true);
 
                 // Combat attributes 5 and 46 are enabled on each spawned ped before the fight
                 // task, and likewise on NPCs turned hostile in FightNPC and FightNPCs.
@@ -1807,15 +1793,13 @@ namespace ExampleScript
                         return new CrowdResponse(req.GetReqID(), resp, message);
                 }
 
-                int ammo;
-
                 if (Game.Player.Character.Weapons.Current.Ammo >= maxamount)
                 {
                     resp = CrowdResponse.Status.STATUS_RETRY;
                     return new CrowdResponse(req.GetReqID(), resp, message);
                 }
 
-                ammo = (maxamount / 10);
+                int ammo = maxamount / 10;
                 if (ammo < 1)
                     ammo = 1;
                 ammo += Game.Player.Character.Weapons.Current.Ammo;
@@ -1863,9 +1847,7 @@ namespace ExampleScript
                         return new CrowdResponse(req.GetReqID(), resp, message);
                 }
 
-                int ammo;
-
-                ammo = (maxamount / 10);
+                int ammo = maxamount / 10;
                 if (ammo < 1)
                     ammo = 1;
 
@@ -1911,17 +1893,13 @@ namespace ExampleScript
                         return new CrowdResponse(req.GetReqID(), resp, message);
                 }
 
-                int ammo;
-
                 if (Game.Player.Character.Weapons.Current.Ammo >= maxamount)
                 {
                     resp = CrowdResponse.Status.STATUS_RETRY;
                     return new CrowdResponse(req.GetReqID(), resp, message);
                 }
 
-                ammo = maxamount;
-
-                Game.Player.Character.Weapons.Current.Ammo = ammo;
+                Game.Player.Character.Weapons.Current.Ammo = maxamount;
             }
             else
                 resp = CrowdResponse.Status.STATUS_RETRY;
@@ -1963,9 +1941,7 @@ namespace ExampleScript
                         return new CrowdResponse(req.GetReqID(), resp, message);
                 }
 
-                int ammo;
-
-                ammo = Game.Player.Character.Weapons.Current.Ammo;
+                int ammo = Game.Player.Character.Weapons.Current.Ammo;
 
                 Function.Call(Hash.REMOVE_AMMO_FROM_PED_BY_TYPE, Game.Player.Character.Handle, (uint)Game.Player.Character.Weapons.Current.AmmoType, ammo, 0xA07362E6);
             }
@@ -2268,7 +2244,7 @@ namespace ExampleScript
 
                 if (curveh != null)
                 {
-                    if (curveh != null && curveh.IsDriveable && !curveh.IsDead)
+                    if (curveh.IsDriveable && !curveh.IsDead)
                     {
                         World.AddExplosion(curveh.Position, 3, 0.5f, 0.5f);
                         resp = CrowdResponse.Status.STATUS_SUCCESS;
@@ -2653,8 +2629,7 @@ namespace ExampleScript
                 0x48760F4A,
                 };
 
-            // The range must equal the length of hats, so both change together.
-            int hat = rnd.Next(9);
+            int hat = rnd.Next(hats.Length);
 
             Function.Call(Hash.ADD_SHOP_PED_COMPONENT_TO_CACHE_WITH_PRESET, Game.Player.Character, hats[hat]);
 
@@ -2841,11 +2816,9 @@ namespace ExampleScript
 
             new CrowdResponse(req.id, CrowdResponse.Status.STATUS_SUCCESS, "", (int)((entry.dur * 1000) / Game.FPS)).Send(ControlClient.Socket);
 
-            Ped pl = Game.Player.Character;
-
             Function.Call(Hash.CANCEL_EVENT_MOUNTING_ON_HORSE, Game.Player.Character.Handle, true);
             Function.Call(Hash._ADD_CAM_SHAKE, "DRUNK_SHAKE", 1f);
-            pl.SetConfigFlag(100, true);
+            Game.Player.Character.SetConfigFlag(100, true);
             Function.Call(Hash.REQUEST_ANIM_SET, "PlayerDrunk01");
             Function.Call(Hash.SET_PED_IS_DRUNK, Game.Player.Character.Handle, true, 1.0f);
             Function.Call(Hash.SET_PED_IS_DRUNK, Game.Player.Character.Handle, "very_drunk");
@@ -3083,8 +3056,6 @@ namespace ExampleScript
 
         public static TimerEntry StartTimed(CrowdRequest req, int dur)
         {
-            TimerEntry entry;
-
             // Only one timer per code may run at a time. A second request with the same code gets
             // null, and every caller turns that null into STATUS_RETRY.
             foreach (TimerEntry t in timers)
@@ -3102,7 +3073,7 @@ namespace ExampleScript
             // once per tick. Example: 15000 ms at 60 FPS gives 15000 * 60 / 1000 = 900 frames. A
             // request that carries its own non-zero duration replaces the caller's default before
             // this conversion.
-            entry = new TimerEntry(req.id, req.code, (int)(dur * Game.FPS / 1000f));
+            TimerEntry entry = new TimerEntry(req.id, req.code, (int)(dur * Game.FPS / 1000f));
 
             timers.Add(entry);
 
